@@ -39,16 +39,16 @@ namespace Eg07
         public Vector3 ViewDirection { get { return direction; } }
 
         /// <summary>
-        /// Yaw and pitch start at zero, so the first mouse turn snaps the view to face
-        /// Vector3.Forward regardless of lookAt.
+        /// Yaw and pitch start from the initial direction, so the first mouse turn continues
+        /// from the view towards lookAt.
         /// </summary>
         public Camera(Vector3 pos, Vector3 lookAt, float fov, float aspect, float nearP, float farP)
         {
             position = pos;
             direction = lookAt - position;
             direction.Normalize();
-            yaw = 0;
-            pitch = 0;
+            yaw = (float)Math.Atan2(-direction.X, -direction.Z);
+            pitch = (float)Math.Asin(direction.Y);
             moveSpeed = 10;
             rotspeed = 0.1f;
             view = Matrix.CreateLookAt(position, position + direction, Vector3.Up);

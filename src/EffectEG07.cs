@@ -28,8 +28,7 @@ namespace Eg07
         /// </summary>
         public Effect FX { get { return e; } }
         /// <summary>
-        /// Each technique field holds whatever the FX file defines under the looked-up name; shadow
-        /// is never assigned here, so it stays null.
+        /// Each technique field holds whatever the FX file defines under the looked-up name.
         /// </summary>
         public EffectTechnique def, shadow, shadowbump, shadwobumpanimated, sky,helper;
         /// <summary>
@@ -86,6 +85,7 @@ namespace Eg07
             
             // and all techniques
             def = e.Techniques["def"];
+            shadow = e.Techniques["shadow"];
             // The field name is spelled shadwobumpanimated but it looks up the technique
             // "shadowbumpanimated".
             shadwobumpanimated = e.Techniques["shadowbumpanimated"];

@@ -70,9 +70,9 @@ namespace Eg07
         public void Animate(GameTime t)
         {
             if (animate) { 
-                // Rotates about the world Y axis through the origin at 0.0005 rad per ms, e.g. 16
-                // ms gives 0.008 rad; this only circles lookAt if lookAt lies on that axis.
-                pos = Vector3.Transform(pos, Matrix.CreateRotationY((float)t.ElapsedGameTime.TotalMilliseconds * 0.0005f));
+                // Rotates about the vertical axis through lookAt at 0.0005 rad per ms, e.g. 16
+                // ms gives 0.008 rad.
+                pos = lookAt + Vector3.Transform(pos - lookAt, Matrix.CreateRotationY((float)t.ElapsedGameTime.TotalMilliseconds * 0.0005f));
                 // The direction must be recomputed after every move or ViewVec would point from
                 // the old position.
                 direction = lookAt - pos;
