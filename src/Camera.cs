@@ -50,7 +50,7 @@ namespace Eg07
             yaw = (float)Math.Atan2(-direction.X, -direction.Z);
             pitch = (float)Math.Asin(direction.Y);
             moveSpeed = 10;
-            rotspeed = 0.1f;
+            rotspeed = 0.0016f;
             view = Matrix.CreateLookAt(position, position + direction, Vector3.Up);
             perspective = Matrix.CreatePerspectiveFieldOfView(fov, aspect, nearP, farP);
         }
@@ -114,10 +114,10 @@ namespace Eg07
                     // The cursor is put back on the anchor so each frame measures only the new
                     // movement and the cursor never hits the screen edge.
                     Mouse.SetPosition((int)startPos.X, (int)startPos.Y);
-                    // Pixel offset times seconds times rotspeed, e.g. 50 px over 0.016 s at 0.1
-                    // gives 0.08 rad.
-                    pitch += newPos.Y * ((float)time.ElapsedGameTime.TotalMilliseconds / 1000f) * rotspeed;
-                    yaw += newPos.X * ((float)time.ElapsedGameTime.TotalMilliseconds / 1000f) * rotspeed;
+                    // Pixel offset times rotspeed, e.g. 50 px at 0.0016 gives 0.08 rad at any
+                    // frame rate.
+                    pitch += newPos.Y * rotspeed;
+                    yaw += newPos.X * rotspeed;
                     // Pitch stays just short of plus or minus 90 degrees so the forward vector
                     // never lines up with the up vector used by CreateLookAt.
                     pitch = Math.Max(-(MathHelper.PiOver2 - 0.005f), pitch);

@@ -85,6 +85,8 @@ namespace Eg07
             using (FrameGame game = Start())
             {
                 game.camera = new Camera(new Vector3(10, 6, 20), Vector3.Zero, MathHelper.PiOver4, 1, 0.1f, 100);
+                // at 10 frames a second, as at 60, the 20 px drag turns about 0.03 rad
+                game.TargetElapsedTime = TimeSpan.FromSeconds(0.1);
                 Vector3 before = game.camera.ViewDirection;
                 Point c = game.Window.ClientBounds.Center;
                 Process drag = Process.Start("xdotool", string.Format("mousemove {0} {1} mousedown 3 sleep 0.5 mousemove {0} {2} sleep 0.3 mouseup 3", c.X, c.Y, c.Y - 20));
