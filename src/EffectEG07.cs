@@ -30,7 +30,7 @@ namespace Eg07
         /// <summary>
         /// Each technique field holds whatever the FX file defines under the looked-up name.
         /// </summary>
-        public EffectTechnique def, shadow, shadowbump, shadwobumpanimated, sky,helper;
+        public EffectTechnique def, shadow, shadowbump, shadowbumpanimated, sky,helper;
         /// <summary>
         /// Each parameter field is filled by a string lookup on the effect, so a name that differs
         /// from the FX file leaves that field unusable.
@@ -86,9 +86,7 @@ namespace Eg07
             // and all techniques
             def = e.Techniques["def"];
             shadow = e.Techniques["shadow"];
-            // The field name is spelled shadwobumpanimated but it looks up the technique
-            // "shadowbumpanimated".
-            shadwobumpanimated = e.Techniques["shadowbumpanimated"];
+            shadowbumpanimated = e.Techniques["shadowbumpanimated"];
             shadowbump = e.Techniques["shadowbump"];
             sky = e.Techniques["sky"];
             helper = e.Techniques["helper"];

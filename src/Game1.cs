@@ -102,7 +102,7 @@ namespace Eg07
             GraphicsDevice.RasterizerState = RasterizerState.CullNone;
             DrawModel(sky, Matrix.CreateScale(800) * Matrix.CreateTranslation(camera.Position), fx.sky, viewProj);
             GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
-            DrawScene(fx.shadowbump, fx.def, fx.shadwobumpanimated, viewProj);
+            DrawScene(fx.shadowbump, fx.def, fx.shadowbumpanimated, viewProj);
             DrawModel(light.Helper, Matrix.CreateTranslation(light.Position), fx.helper, viewProj);
             base.Draw(gameTime);
         }
