@@ -65,14 +65,14 @@ namespace Eg07
             Vector3 tmp = Vector3.Cross(direction, Vector3.Up);
             tmp.Normalize();
             KeyboardState keyboardState = Keyboard.GetState();
-            GamePadState gamPadState = GamePad.GetState(PlayerIndex.One);
-            if (keyboardState.IsKeyDown(Keys.A) || gamPadState.DPad.Left == ButtonState.Pressed)
+            GamePadState gamePadState = GamePad.GetState(PlayerIndex.One);
+            if (keyboardState.IsKeyDown(Keys.A) || gamePadState.DPad.Left == ButtonState.Pressed)
                 position -= moveSpeed * ((float)time.ElapsedGameTime.TotalMilliseconds/1000f) * tmp;
-            if (keyboardState.IsKeyDown(Keys.D) || gamPadState.DPad.Right == ButtonState.Pressed)
+            if (keyboardState.IsKeyDown(Keys.D) || gamePadState.DPad.Right == ButtonState.Pressed)
                 position += moveSpeed * ((float)time.ElapsedGameTime.TotalMilliseconds / 1000f) * tmp;
-            if (keyboardState.IsKeyDown(Keys.W) || gamPadState.DPad.Up == ButtonState.Pressed)
+            if (keyboardState.IsKeyDown(Keys.W) || gamePadState.DPad.Up == ButtonState.Pressed)
                 position += moveSpeed * ((float)time.ElapsedGameTime.TotalMilliseconds / 1000f) * moveDirection;
-            if (keyboardState.IsKeyDown(Keys.S) || gamPadState.DPad.Down == ButtonState.Pressed)
+            if (keyboardState.IsKeyDown(Keys.S) || gamePadState.DPad.Down == ButtonState.Pressed)
                 position -= moveSpeed * ((float)time.ElapsedGameTime.TotalMilliseconds / 1000f) * moveDirection;
             // Uses Vector3.Up rather than the rotated up vector, so moving replaces the view built
             // by the rotation step.
