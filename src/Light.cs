@@ -58,7 +58,7 @@ namespace Eg07
             rot = Matrix.Identity;
             // Square aspect ratio with a 90 degree field of view, so the light frustum is a
             // symmetric cone-like pyramid.
-            proj = Matrix.CreatePerspectiveFieldOfView((float)Math.PI / 2.0f, // 90 degrees opening angle
+            proj = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver2, // 90 degrees opening angle
                 1.0f, // apsect ratio
                 1.0f, // near plane
                 1000.0f); // far plane
