@@ -123,10 +123,8 @@ namespace Eg07
                     pitch = Math.Max(-(MathHelper.PiOver2 - 0.005f), pitch);
                     pitch = Math.Min((MathHelper.PiOver2 - 0.005f), pitch);
                     Matrix matRot = Matrix.CreateFromYawPitchRoll(yaw, pitch, 0);
-                    Vector3 up = Vector3.Up;
-                    Vector3 forward = Vector3.Forward;
-                    Vector3 newUp = Vector3.Transform(up, matRot);
-                    Vector3 newForward = Vector3.Transform(forward, matRot);
+                    Vector3 newUp = Vector3.Transform(Vector3.Up, matRot);
+                    Vector3 newForward = Vector3.Transform(Vector3.Forward, matRot);
                     direction = newForward;
                     direction.Normalize();
                     view = Matrix.CreateLookAt(position, position + direction, newUp);
